@@ -67,6 +67,16 @@ public class RuleTests
             "ChangeColor[red][blue]", SavedTask(old, updated));
     }
 
+    [Fact]
+    public void UnchangedFieldsAreNotLogged()
+    {
+        Func<PmTask> task = () => new PmTask
+        {
+            Name = "Crash", Labels = "[{\"ObjectCode\":\"bug\"}]", Owner = "[\"ann\"]", MetadataContent = "[{\"FieldName\":\"Color\",\"FieldValues\":\"red\"}]"
+        };
+        Assert.Equal("UpdateTask[Crash]", SavedTask(task(), task()));
+    }
+
     [Theory]
     [InlineData(null, "11111111-1111-1111-1111-111111111111", "")]
     [InlineData("11111111-1111-1111-1111-111111111111", "11111111-1111-1111-1111-111111111111", "")]

@@ -49,7 +49,7 @@ public class LoggingPmAfterSavedInterceptor
                 actionMessage.Append($"ChangeRootCause[{(oldEntity as PmTask).RootCause}][{(newEntity as PmTask).RootCause}]");
             }
             //Labels
-            if (oldEntity.LabelsObjs != newEntity.LabelsObjs)
+            if (oldEntity.Labels != newEntity.Labels)
             {
                 actionMessage.Append(Helpers.Helper.BuildLoggingMessageFromList("ChangeLabels[", oldEntity.LabelsObjs,
                     newEntity.LabelsObjs, "ObjectCode"));
