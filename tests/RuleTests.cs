@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
 using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Logging;
 using GALREVAN.ProjectManagement.Entities;
@@ -15,24 +16,22 @@ public class RuleTests
 {
     private static readonly RequestUser Ann = new RequestUser { Id = Guid.NewGuid(), UserName = "ann" };
 
-    // The message: what follows the application id, actor, module, "Create, Edit", object type and object id.
-    private static string Message(StringWriter output)
+    // The message that a save job writes: what follows the application id, actor, module, "Create, Edit", object type and object id.
+    private static string Saved(Func<ILoggingService, Task> job)
     {
+        var output = new StringWriter();
+        job(new TextWriterLoggingService(output)).Wait();
         return output.ToString().Split(' ', 8)[7].TrimEnd();
     }
 
     private static string SavedTask(PmTask oldTask, PmTask newTask)
     {
-        var output = new StringWriter();
-        new LoggingTaskAfterSavedInterceptor(new TextWriterLoggingService(output)).InterceptJob(Guid.Empty, oldTask, newTask, Ann).Wait();
-        return Message(output);
+        return Saved(logging => new LoggingTaskAfterSavedInterceptor(logging).InterceptJob(Guid.Empty, oldTask, newTask, Ann));
     }
 
     private static string SavedProject(PmProject oldProject, PmProject newProject)
     {
-        var output = new StringWriter();
-        new LoggingProjectAfterSavedInterceptor(new TextWriterLoggingService(output)).InterceptJob(Guid.Empty, oldProject, newProject, Ann).Wait();
-        return Message(output);
+        return Saved(logging => new LoggingProjectAfterSavedInterceptor(logging).InterceptJob(Guid.Empty, oldProject, newProject, Ann));
     }
 
     [Fact]
