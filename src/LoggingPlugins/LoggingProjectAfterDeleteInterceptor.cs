@@ -22,7 +22,7 @@ public class LoggingProjectAfterDeleteInterceptor : IProjectAfterDeleteIntercept
     }
     public virtual Task Intercept(Guid applicationId, PmProject deletedProject, RequestUser actor)
     {
-        BackgroundJob.Enqueue((() => InterceptJob(applicationId, deletedProject, actor)));
+        BackgroundJob.Enqueue(() => InterceptJob(applicationId, deletedProject, actor));
         return Task.CompletedTask;
     }
 

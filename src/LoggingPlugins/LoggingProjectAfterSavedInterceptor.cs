@@ -23,7 +23,7 @@ namespace GALREVAN.ProjectManagement.LoggingPlugins
         public virtual Task Intercept(Guid applicationId, PmProject oldProject, PmProject updatedProject,
             RequestUser actor)
         {
-            BackgroundJob.Enqueue((() => InterceptJob(applicationId, oldProject, updatedProject, actor)));
+            BackgroundJob.Enqueue(() => InterceptJob(applicationId, oldProject, updatedProject, actor));
             return Task.CompletedTask;
         }
 

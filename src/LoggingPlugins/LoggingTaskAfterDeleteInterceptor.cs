@@ -22,7 +22,7 @@ public class LoggingTaskAfterDeleteInterceptor : ITaskAfterDeletedInterceptor
     }
     public virtual Task Intercept(Guid applicationId, PmTask deletedTask, RequestUser actor)
     {
-        BackgroundJob.Enqueue((() => InterceptJob(applicationId, deletedTask, actor)));
+        BackgroundJob.Enqueue(() => InterceptJob(applicationId, deletedTask, actor));
         return Task.CompletedTask;
     }
 

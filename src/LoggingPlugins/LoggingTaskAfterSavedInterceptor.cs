@@ -22,7 +22,7 @@ namespace GALREVAN.ProjectManagement.LoggingPlugins
 
         public virtual Task Intercept(Guid applicationId, PmTask oldTask, PmTask newTask, RequestUser actor)
         {
-            BackgroundJob.Enqueue((() => InterceptJob(applicationId, oldTask, newTask, actor)));
+            BackgroundJob.Enqueue(() => InterceptJob(applicationId, oldTask, newTask, actor));
             return Task.CompletedTask;
         }
 
