@@ -83,7 +83,7 @@ public static class Helper
                     }
                 }
 
-                loggingMessage.Append(BuildLoggingMessageFromList<Object>("Change" + newMetadata.FieldName + "[", oldValueObjs.ToList(), newValueObjs.ToList()));
+                loggingMessage.Append(BuildLoggingMessageFromList<Object>("Change" + newMetadata.FieldName + "[", oldValueObjs, newValueObjs));
             }
         }
 
